@@ -1,0 +1,287 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace swf
+{
+    public class DefineBits : Definition
+    {
+        private Bitmap m_Thumbnail;
+        private int m_Width;
+        private int m_Height;
+        private int m_BitsIndex;
+
+        public DefineBits()
+        {
+        }
+
+        public Bitmap Thumbnail
+        {
+            get { return m_Thumbnail; }
+        }
+
+        public int Width
+        {
+            get { return m_Width; }
+        }
+
+        public int Height
+        {
+            get { return m_Height; }
+        }
+
+        public override string DisplayName
+        {
+            get
+            {
+                if (m_File != null)
+                {
+                    if (m_BitsIndex < m_File.m_Report.Count)
+                    {
+                        return m_File.m_Report[m_BitsIndex];
+                    }
+                    else
+                    {
+                        if (m_File.m_SymbolClass != null && m_File.m_SymbolClass.m_TagName.ContainsKey(m_ID))
+                        {
+                            return m_File.m_SymbolClass.m_TagName[m_ID];
+                        }
+                    }
+                }
+
+                switch (m_Type)
+                {
+                    case TagType.DefineBits:
+                    case TagType.DefineBitsJPEG2:
+                    case TagType.DefineBitsJPEG3:
+                    case TagType.DefineBitsJPEG4:
+                        return "JPEG" + " (" + m_Width + ", " + m_Height + ")";
+                    case TagType.DefineBitsLossless:
+                    case TagType.DefineBitsLossless2:
+                        return "Lossless" + " (" + m_Width + ", " + m_Height + ")";
+                    default:
+                        return base.DisplayName;
+                }
+            }
+        }
+
+        public override void Read(RecordHeader header, SwfReader reader, File file)
+        {
+            base.Read(header, reader, file);
+
+            switch (m_Type)
+            {
+                case TagType.DefineBits:
+                    {
+                        m_Width = 10;
+                        m_Height = 10;
+                        m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
+                        BitmapData data = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                        byte[] argb = new byte[m_Thumbnail.Width * m_Thumbnail.Height * 4];
+                        for (int i = 0; i < argb.Length; i += 4)
+                        {
+                            argb[i + 0] = 0xff;
+                            argb[i + 1] = 0x00;
+                            argb[i + 2] = 0xff;
+                            argb[i + 3] = 0xff;
+                        }
+                        System.Runtime.InteropServices.Marshal.Copy(argb, 0, data.Scan0, argb.Length);
+                        m_Thumbnail.UnlockBits(data);
+                        break;
+                    }
+
+                case TagType.DefineBitsJPEG2:
+                    {
+                        if (header.m_Length < 2 || header.m_Length - 2 > reader.BaseStream.Length - reader.BaseStream.Position)
+                        {
+                            break;
+                        }
+                        byte[] bytes = new byte[header.m_Length - 2];
+                        reader.BaseStream.Read(bytes, 0, bytes.Length);
+                        MemoryStream jpegStream = new MemoryStream(bytes);
+                        Image jpeg = Image.FromStream(jpegStream);
+                        m_Width = jpeg.Width;
+                        m_Height = jpeg.Height;
+                        m_Thumbnail = new Bitmap(jpeg);
+                    }
+                    break;
+
+                case TagType.DefineBitsLossless:
+                    {
+                        byte bitmapFormat = reader.ReadUI8();
+                        m_Width = reader.ReadUI16();
+                        m_Height = reader.ReadUI16();
+                        int dataSize = 0;
+                        switch (bitmapFormat)
+                        {
+                            case 3:
+                                break;
+                            case 4:
+                                break;
+                            case 5:
+                                dataSize = m_Width * m_Height * 4;
+                                break;
+                        }
+
+                        reader.BaseStream.ReadByte();
+                        reader.BaseStream.ReadByte();
+                        DeflateStream stream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
+                        byte[] data = new byte[dataSize];
+                        stream.Read(data, 0, data.Length);
+
+                        m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
+                        BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                        for (int i = 0; i < data.Length; i += 4)
+                        {
+                            byte t = data[i + 0];
+                            byte a;
+                            byte r;
+                            byte g;
+                            byte b;
+                            a = data[i + 3];
+                            r = data[i + 2];
+                            g = data[i + 1];
+                            b = t;
+                            data[i + 0] = a;
+                            data[i + 1] = r;
+                            data[i + 2] = g;
+                            data[i + 3] = b;
+                        }
+                        Marshal.Copy(data, 0, bitmapData.Scan0, data.Length);
+                        m_Thumbnail.UnlockBits(bitmapData);
+                        break;
+                    }
+
+                case TagType.DefineBitsJPEG3:
+                case TagType.DefineBitsJPEG4:
+                    {
+                        uint ALPHADATA = reader.ReadUI32();
+                        if (m_Type == TagType.DefineBitsJPEG4)
+                        {
+                            reader.ReadUI16();
+                        }
+
+                        if (ALPHADATA > header.m_Length || ALPHADATA > reader.BaseStream.Length - reader.BaseStream.Position)
+                        {
+                            break;
+                        }
+
+                        byte[] rgb = new byte[ALPHADATA];
+                        reader.BaseStream.Read(rgb, 0, rgb.Length);
+                        MemoryStream jpegStream = new MemoryStream(rgb);
+                        Image jpeg = Image.FromStream(jpegStream);
+                        m_Width = jpeg.Width;
+                        m_Height = jpeg.Height;
+                        m_Thumbnail = new Bitmap(jpeg);
+
+                        byte[] alphaData = new byte[jpeg.Width * jpeg.Height];
+                        reader.BaseStream.ReadByte();
+                        reader.BaseStream.ReadByte();
+                        DeflateStream zlibStream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
+                        zlibStream.Read(alphaData, 0, alphaData.Length);
+
+                        BitmapData data = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+                        byte[] bgra = new byte[m_Thumbnail.Width * m_Thumbnail.Height * 4];
+                        Marshal.Copy(data.Scan0, bgra, 0, bgra.Length);
+                        for (int i = 0; i < m_Thumbnail.Width * m_Thumbnail.Height; i++)
+                        {
+                            bgra[i * 4 + 3] = alphaData[i];
+                        }
+                        Marshal.Copy(bgra, 0, data.Scan0, bgra.Length);
+                        m_Thumbnail.UnlockBits(data);
+                    }
+                    break;
+
+                case TagType.DefineBitsLossless2:
+                    {
+                        byte bitmapFormat = reader.ReadUI8();
+                        m_Width = reader.ReadUI16();
+                        m_Height = reader.ReadUI16();
+                        int dataSize = 0;
+                        switch (bitmapFormat)
+                        {
+                            case 3:
+                                break;
+                            case 4:
+                                break;
+                            case 5:
+                                dataSize = m_Width * m_Height * 4;
+                                break;
+                        }
+
+                        reader.BaseStream.ReadByte();
+                        reader.BaseStream.ReadByte();
+                        DeflateStream stream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
+                        byte[] data = new byte[dataSize];
+                        stream.Read(data, 0, data.Length);
+
+                        m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
+                        BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                        for (int i = 0; i < data.Length; i += 4)
+                        {
+                            byte t = data[i + 0];
+                            byte a;
+                            byte r;
+                            byte g;
+                            byte b;
+                            a = data[i + 3];
+                            r = data[i + 2];
+                            g = data[i + 1];
+                            b = t;
+                            data[i + 0] = a;
+                            data[i + 1] = r;
+                            data[i + 2] = g;
+                            data[i + 3] = b;
+                        }
+                        Marshal.Copy(data, 0, bitmapData.Scan0, data.Length);
+                        m_Thumbnail.UnlockBits(bitmapData);
+                    }
+                    break;
+            }
+
+            m_BitsIndex = 0;
+            foreach (Tag tag in file.m_Tags)
+            {
+                if (tag.GetType() == typeof(DefineBits))
+                {
+                    ++m_BitsIndex;
+                }
+            }
+
+            if (m_Thumbnail != null)
+            {
+                double d = System.Math.Pow(System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height), 0.9) / System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height);
+                m_Thumbnail = new Bitmap(m_Thumbnail, new Size((int)System.Math.Round(m_Thumbnail.Width * d), (int)System.Math.Round(m_Thumbnail.Height * d)));
+            }
+        }
+
+        public override void GenRtfParagraph()
+        {
+            StringBuilder str = new StringBuilder();
+
+            str.Append(@"\cf0\b Name:\b0\cf1  ");
+            str.Append(DisplayName);
+            str.Append(@"\par\par");
+
+            str.Append(@"\cf0\b ID:\b0\cf1  ");
+            str.Append(ID);
+            str.Append(@"\par\par");
+
+            str.Append(@"\cf0\b Size:\b0\cf1  (");
+            str.Append(m_Width);
+            str.Append(", ");
+            str.Append(m_Height);
+            str.Append(@")\par\par");
+
+            str.Append(@"\cf0\b Referers:\b0\par ");
+            BuildRefererTree(str, m_File.m_FilePath, new System.Collections.Generic.List<bool>(), 0);
+            str.Append(@"\par\par");
+
+            m_RtfParagraph = str.ToString();
+        }
+
+    } // End of class DefineBits
+} // End of namespace swf

@@ -1,0 +1,6 @@
+public struct swfRGB
+{
+    public byte red;
+    public byte green;
+    public byte blue;
+}
