@@ -115,11 +115,15 @@ namespace swf
                         m_Width = reader.ReadUI16();
                         m_Height = reader.ReadUI16();
                         int dataSize = 0;
+                        int colorTableSize = 0;
                         switch (bitmapFormat)
                         {
                             case 3:
+                                colorTableSize = reader.ReadUI8() + 1;
+                                dataSize = colorTableSize * 3 + (m_Width + 3) / 4 * 4 * m_Height;
                                 break;
                             case 4:
+                                dataSize = (m_Width * 2 + 3) / 4 * 4 * m_Height;
                                 break;
                             case 5:
                                 dataSize = m_Width * m_Height * 4;
@@ -131,6 +135,7 @@ namespace swf
                         DeflateStream stream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
                         byte[] data = new byte[dataSize];
                         stream.Read(data, 0, data.Length);
+                        data = ToArgb(data, bitmapFormat, colorTableSize, 3);
 
                         m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
                         BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
@@ -201,11 +206,15 @@ namespace swf
                         m_Width = reader.ReadUI16();
                         m_Height = reader.ReadUI16();
                         int dataSize = 0;
+                        int colorTableSize = 0;
                         switch (bitmapFormat)
                         {
                             case 3:
+                                colorTableSize = reader.ReadUI8() + 1;
+                                dataSize = colorTableSize * 4 + (m_Width + 3) / 4 * 4 * m_Height;
                                 break;
                             case 4:
+                                dataSize = (m_Width * 2 + 3) / 4 * 4 * m_Height;
                                 break;
                             case 5:
                                 dataSize = m_Width * m_Height * 4;
@@ -217,6 +226,7 @@ namespace swf
                         DeflateStream stream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
                         byte[] data = new byte[dataSize];
                         stream.Read(data, 0, data.Length);
+                        data = ToArgb(data, bitmapFormat, colorTableSize, 4);
 
                         m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
                         BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
@@ -256,6 +266,45 @@ namespace swf
                 double d = System.Math.Pow(System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height), 0.9) / System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height);
                 m_Thumbnail = new Bitmap(m_Thumbnail, new Size((int)System.Math.Round(m_Thumbnail.Width * d), (int)System.Math.Round(m_Thumbnail.Height * d)));
             }
+        }
+
+        /// <summary>
+        /// Turns the colour-mapped (3) and 15-bit (4) lossless formats into the A, R, G, B bytes of format 5
+        /// </summary>
+        /// <param name="entrySize">3 for the RGB colour table of DefineBitsLossless, 4 for the RGBA one of DefineBitsLossless2</param>
+        private byte[] ToArgb(byte[] data, byte bitmapFormat, int colorTableSize, int entrySize)
+        {
+            if (bitmapFormat != 3 && bitmapFormat != 4)
+            {
+                return data;
+            }
+
+            byte[] argb = new byte[m_Width * m_Height * 4];
+            for (int y = 0; y < m_Height; ++y)
+            {
+                for (int x = 0; x < m_Width; ++x)
+                {
+                    int i = (y * m_Width + x) * 4;
+                    if (bitmapFormat == 3)
+                    {
+                        int entry = data[colorTableSize * entrySize + y * ((m_Width + 3) / 4 * 4) + x] * entrySize;
+                        argb[i + 0] = (entrySize == 4) ? data[entry + 3] : (byte)0xff;
+                        argb[i + 1] = data[entry + 0];
+                        argb[i + 2] = data[entry + 1];
+                        argb[i + 3] = data[entry + 2];
+                    }
+                    else
+                    {
+                        int pixel = y * ((m_Width * 2 + 3) / 4 * 4) + x * 2;
+                        int rgb = data[pixel] << 8 | data[pixel + 1];
+                        argb[i + 0] = 0xff;
+                        argb[i + 1] = (byte)((rgb >> 10 & 0x1f) * 255 / 31);
+                        argb[i + 2] = (byte)((rgb >> 5 & 0x1f) * 255 / 31);
+                        argb[i + 3] = (byte)((rgb & 0x1f) * 255 / 31);
+                    }
+                }
+            }
+            return argb;
         }
 
         public override void GenRtfParagraph()
