@@ -115,6 +115,7 @@ public class JobTests : IClassFixture<SampleFolder>
             + "        |-- DefineSprite 15, p2 (game/main.swf)\n"
             + "        |   `-- game/main.swf, box\n"
             + "        `-- game/main.swf, player\n\n", Select("lib.swf", "red.jpg"));
+        Assert.Contains("Name: Hero\n\nID: 6\n\nReferers:\n|-- lib.swf, frame 1, hero1\n", Select("lib.swf", "Hero"));
         Assert.Contains("Referers:\n`-- lib.swf, frame 2, pic\n\n", Select("lib.swf", "AlphaPic"));
         Assert.Contains("Referers:\n`-- DefineShape2 14\n    `-- DefineSprite 15, a\n        `-- game/main.swf, box\n\n", Select("game/main.swf", "Lossless (3, 2)"));
     }
