@@ -137,19 +137,19 @@ public class MainForm : Form
     private void OnTextClick(object sender, MouseEventArgs e)
     {
         int index = m_RichTextBox.GetCharIndexFromPosition(e.Location);
-        int line = m_RichTextBox.GetLineFromCharIndex(index);
-        string text = m_RichTextBox.Lines[line];
+        string text = m_RichTextBox.Text;
         int link = text.IndexOf("file://");
-        if (link >= 0 && index - m_RichTextBox.GetFirstCharIndexFromLine(line) >= link)
+        if (link >= 0 && index >= link && index < text.IndexOf('\n', link))
         {
+            string url = text.Substring(link, text.IndexOf('\n', link) - link).Trim();
             try
             {
-                Process.Start(text.Substring(link));
+                Process.Start(url);
             }
             catch (Win32Exception)
             {
                 // Mono's shell execute opens no documents: hand the link to the desktop's opener
-                Process.Start("xdg-open", "\"" + text.Substring(link) + "\"");
+                Process.Start("xdg-open", "\"" + url + "\"");
             }
         }
     }
