@@ -139,9 +139,10 @@ public class MainForm : Form
         int index = m_RichTextBox.GetCharIndexFromPosition(e.Location);
         string text = m_RichTextBox.Text;
         int link = text.IndexOf("file://");
-        if (link >= 0 && index >= link && index < text.IndexOf('\n', link))
+        int end = (link >= 0) ? text.IndexOf('\n', link) : -1;
+        if (link >= 0 && index >= link && index < end)
         {
-            string url = text.Substring(link, text.IndexOf('\n', link) - link).Trim();
+            string url = text.Substring(link, end - link).Trim();
             try
             {
                 Process.Start(url);
