@@ -70,6 +70,7 @@ namespace swf
             if (m_File.m_ExportAssets != null && m_File.m_ExportAssets.m_Names.ContainsKey(m_ID))
             {
                 string name = m_File.m_ExportAssets.m_Names[m_ID];
+                string filePath = Path.GetFullPath(m_File.m_FilePath);
                 foreach (File swfFile in swfFiles)
                 {
                     if (swfFile == m_File)
@@ -80,7 +81,7 @@ namespace swf
                     foreach (ImportAssets importAssets in swfFile.m_ImportAssets.Values)
                     {
                         string url = Path.Combine(Path.GetDirectoryName(swfFile.m_FilePath), importAssets.m_URL);
-                        if (Path.GetFullPath(url) != Path.GetFullPath(m_File.m_FilePath))
+                        if (Path.GetFullPath(url) != filePath)
                         {
                             continue;
                         }
