@@ -69,7 +69,7 @@ public class JobTests : IClassFixture<SampleFolder>
     public void TreeHasANodePerDefinitionOfEachFile()
     {
         string[] names = m_Sample.Node("game/main.swf", null).Nodes.Cast<TreeNode>().Select(node => node.Text).ToArray();
-        Assert.Equal(new[] { "Lossless (3, 2)", "Lossless (5, 1)", "Lossless (3, 1)", "DefineShape2 14", "DefineSprite 15" }, names);
+        Assert.Equal(new[] { "Lossless (3, 2)", "Lossless (5, 1)", "Lossless (3, 1)", "Lossless (1, 1)", "DefineShape2 14", "DefineSprite 15" }, names);
     }
 
     [Fact]
@@ -96,6 +96,7 @@ public class JobTests : IClassFixture<SampleFolder>
         Color green = Pixel("game/main.swf", "Lossless (5, 1)", 2, 0);
         Assert.True(green.A == 128 && green.R == 0 && green.G >= 127 && green.B == 0);
         Assert.Equal(Color.FromArgb(255, 255, 255, 255), Pixel("game/main.swf", "Lossless (3, 1)", 1, 0));
+        Assert.Equal(Color.FromArgb(255, 0, 0, 255), Pixel("game/main.swf", "Lossless (1, 1)", 0, 0));
     }
 
     [Fact]
@@ -126,7 +127,7 @@ public class JobTests : IClassFixture<SampleFolder>
         string uri = new System.Uri(System.IO.Path.Combine(m_Sample.m_Folder, "lib.fla")).ToString();
         Assert.Contains("Bitmap Count:3\n\nOpen fla " + uri, Select("lib.swf", null));
         string main = Select("game/main.swf", null);
-        Assert.Contains("Bitmap Count:3", main);
+        Assert.Contains("Bitmap Count:4", main);
         Assert.DoesNotContain("Open fla", main);
     }
 

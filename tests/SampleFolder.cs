@@ -14,7 +14,7 @@ using System.Windows.Forms;
 /// sprite 6 (lib_fla.Hero_1, exported as hero) places 4 as "bg" in frame 2; font 7; the timeline places 6 as
 /// "hero1" in frame 1 and class AlphaPic (bitmap 3) as "pic" in frame 2; "lib Report.txt" names 1 and 2.
 /// game/main.swf (FWS): imports hero from ../lib.swf as 10; colour-mapped bitmaps 16 (Lossless, red and blue rows)
-/// and 17 (Lossless2, half-transparent green), 15-bit bitmap 18 (white); shape 14 fills with 16; sprite 15 places
+/// and 17 (Lossless2, half-transparent green), 15-bit bitmap 18 (white), 1x1 bitmap 19 (Lossless, blue); shape 14 fills with 16; sprite 15 places
 /// 14 as "a" and 10 as "p2"; the timeline places 10 as "player" and 15 as "box" in its one frame.
 /// game/wrong.swf imports lib.swf from its own folder, where there is none. bad.swf is no SWF.
 /// </summary>
@@ -48,6 +48,7 @@ public class SampleFolder : IDisposable
             Tag(20, U16(16), new byte[] { 3, 3, 0, 2, 0, 1 }, Zlib(new byte[] { 255, 0, 0, 0, 0, 255, 0, 0, 0, 0, 1, 1, 1, 0 })),
             Tag(36, U16(17), new byte[] { 3, 5, 0, 1, 0, 0 }, Zlib(new byte[] { 0, 128, 0, 128, 0, 0, 0, 0, 0, 0, 0, 0 })),
             Tag(20, U16(18), new byte[] { 4, 3, 0, 1, 0 }, Zlib(new byte[] { 0x7f, 0xff, 0x7f, 0xff, 0x7f, 0xff, 0, 0 })),
+            Tag(20, U16(19), new byte[] { 5, 1, 0, 1, 0 }, Zlib(new byte[] { 0, 0, 0, 255 })),
             Tag(22, U16(14), new byte[] { 0, 1, 0x41 }, U16(16), new byte[] { 0 }),
             Tag(39, U16(15), U16(1), Place(1, 14, "a"), Place(2, 10, "p2"), Tag(1), Tag(0)),
             Place(1, 10, "player"), Place(2, 15, "box"), Tag(1));

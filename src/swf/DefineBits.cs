@@ -141,7 +141,6 @@ namespace swf
                         BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
                         for (int i = 0; i < data.Length; i += 4)
                         {
-                            byte t = data[i + 0];
                             byte a;
                             byte r;
                             byte g;
@@ -149,7 +148,7 @@ namespace swf
                             a = data[i + 3];
                             r = data[i + 2];
                             g = data[i + 1];
-                            b = t;
+                            b = 0xff;   // the first byte of a PIX24 is reserved: the pixel is opaque
                             data[i + 0] = a;
                             data[i + 1] = r;
                             data[i + 2] = g;
