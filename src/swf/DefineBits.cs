@@ -134,7 +134,7 @@ namespace swf
                         reader.BaseStream.ReadByte();
                         DeflateStream stream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
                         byte[] data = new byte[dataSize];
-                        stream.Read(data, 0, data.Length);
+                        ReadAll(stream, data);
                         data = ToArgb(data, bitmapFormat, colorTableSize, 3);
 
                         m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
@@ -185,7 +185,7 @@ namespace swf
                         reader.BaseStream.ReadByte();
                         reader.BaseStream.ReadByte();
                         DeflateStream zlibStream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
-                        zlibStream.Read(alphaData, 0, alphaData.Length);
+                        ReadAll(zlibStream, alphaData);
 
                         BitmapData data = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
                         byte[] bgra = new byte[m_Thumbnail.Width * m_Thumbnail.Height * 4];
@@ -224,7 +224,7 @@ namespace swf
                         reader.BaseStream.ReadByte();
                         DeflateStream stream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
                         byte[] data = new byte[dataSize];
-                        stream.Read(data, 0, data.Length);
+                        ReadAll(stream, data);
                         data = ToArgb(data, bitmapFormat, colorTableSize, 4);
 
                         m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
@@ -264,6 +264,19 @@ namespace swf
             {
                 double d = System.Math.Pow(System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height), 0.9) / System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height);
                 m_Thumbnail = new Bitmap(m_Thumbnail, new Size((int)System.Math.Round(m_Thumbnail.Width * d), (int)System.Math.Round(m_Thumbnail.Height * d)));
+            }
+        }
+
+        /// <summary>
+        /// Fills the buffer, as a stream may give fewer bytes at a time than asked
+        /// </summary>
+        private static void ReadAll(Stream stream, byte[] buffer)
+        {
+            int offset = 0;
+            int count;
+            while (offset < buffer.Length && (count = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+            {
+                offset += count;
             }
         }
 
