@@ -227,8 +227,8 @@ namespace swf
                         ReadAll(stream, data);
                         data = ToArgb(data, bitmapFormat, colorTableSize, 4);
 
-                        m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
-                        BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                        m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppPArgb);
+                        BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppPArgb);
                         for (int i = 0; i < data.Length; i += 4)
                         {
                             byte t = data[i + 0];
