@@ -106,6 +106,7 @@ namespace swf
                         m_Width = jpeg.Width;
                         m_Height = jpeg.Height;
                         m_Thumbnail = new Bitmap(jpeg);
+                        jpeg.Dispose();
                     }
                     break;
 
@@ -182,6 +183,7 @@ namespace swf
                         m_Thumbnail = new Bitmap(jpeg);
 
                         byte[] alphaData = new byte[jpeg.Width * jpeg.Height];
+                        jpeg.Dispose();
                         reader.BaseStream.ReadByte();
                         reader.BaseStream.ReadByte();
                         DeflateStream zlibStream = new DeflateStream(reader.BaseStream, CompressionMode.Decompress);
@@ -263,7 +265,9 @@ namespace swf
             if (m_Thumbnail != null)
             {
                 double d = System.Math.Pow(System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height), 0.9) / System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height);
+                Bitmap original = m_Thumbnail;
                 m_Thumbnail = new Bitmap(m_Thumbnail, new Size((int)System.Math.Round(m_Thumbnail.Width * d), (int)System.Math.Round(m_Thumbnail.Height * d)));
+                original.Dispose();
             }
         }
 

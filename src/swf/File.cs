@@ -63,6 +63,7 @@ namespace swf
                         }
                     }
                 }
+                sr.Close();
             }
         }
 
@@ -83,12 +84,14 @@ namespace swf
             SWF[2] = reader.ReadUI8();
             if ((SWF[0] != 'F' && SWF[0] != 'C') || SWF[1] != 'W' || SWF[2] != 'S')
             {
+                fs.Close();
                 return;
             }
             reader.ReadUI8();
             uint fileLength = reader.ReadUI32();
             if (fileLength < 8)
             {
+                fs.Close();
                 return;
             }
 
@@ -139,6 +142,7 @@ namespace swf
                     worker.ReportProgress((int)(reader.BaseStream.Position * 100 / reader.BaseStream.Length), this);
                 }
             } while (tagHeader.m_Type != Tag.TagType.End);
+            fs.Close();
         }
 
         public override void PostProcess(List<File> swfFiles)
