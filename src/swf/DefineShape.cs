@@ -95,7 +95,7 @@ namespace swf
             int FillStyleCount = reader.ReadUI8();
             if (FillStyleCount == 0xff)
             {
-                if (m_Type == TagType.DefineShape2 || m_Type == TagType.DefineShape3)
+                if (m_Type == TagType.DefineShape2 || m_Type == TagType.DefineShape3 || m_Type == TagType.DefineShape4)
                 {
                     FillStyleCount = reader.ReadUI16();
                 }
@@ -114,7 +114,7 @@ namespace swf
 
             foreach (FillStyle fillStyle in m_FillStyles)
             {
-                if ((fillStyle.m_Type | FillStyle.Type.BitmapMask) != 0 && fillStyle.m_BitmapId == id)
+                if ((fillStyle.m_Type & FillStyle.Type.BitmapMask) != 0 && fillStyle.m_BitmapId == id)
                 {
                     return true;
                 }
