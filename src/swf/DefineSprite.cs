@@ -26,7 +26,10 @@ namespace swf
                     if (name.StartsWith(head + "_fla."))
                     {
                         name = name.Substring((head + "_fla.").Length);
-                        name = name.Substring(0, name.LastIndexOf('_'));
+                        if (name.LastIndexOf('_') >= 0)
+                        {
+                            name = name.Substring(0, name.LastIndexOf('_'));
+                        }
                     }
                     return name;
                 }
