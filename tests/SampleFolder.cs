@@ -14,8 +14,9 @@ using System.Windows.Forms;
 /// sprite 6 (lib_fla.Hero_1, exported as hero) places 4 as "bg" in frame 2; font 7; the timeline places 6 as
 /// "hero1" in frame 1 and class AlphaPic (bitmap 3) as "pic" in frame 2; "lib Report.txt" names 1 and 2.
 /// game/main.swf (FWS): imports hero from ../lib.swf as 10; colour-mapped bitmaps 16 (Lossless, red and blue rows)
-/// and 17 (Lossless2, half-transparent green), 15-bit bitmap 18 (white), 1x1 bitmap 19 (Lossless, blue); shape 14 fills with 16; sprite 15 places
-/// 14 as "a" and 10 as "p2"; the timeline places 10 as "player" and 15 as "box" in its one frame.
+/// and 17 (Lossless2, half-transparent green), 15-bit bitmap 18 (white), 32-bit bitmap 19 (Lossless, blue, reserved byte 0);
+/// shape 14 fills with 16; sprite 15 places 14 as "a" and 10 as "p2"; the timeline places 10 as "player" and 15 as
+/// "box" in its one frame.
 /// game/wrong.swf imports lib.swf from its own folder, where there is none. bad.swf is no SWF.
 /// </summary>
 public class SampleFolder : IDisposable
