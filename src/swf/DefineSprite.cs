@@ -26,9 +26,10 @@ namespace swf
                     if (name.StartsWith(head + "_fla."))
                     {
                         name = name.Substring((head + "_fla.").Length);
-                        if (name.LastIndexOf('_') >= 0)
+                        int underscore = name.LastIndexOf('_');
+                        if (underscore >= 0)
                         {
-                            name = name.Substring(0, name.LastIndexOf('_'));
+                            name = name.Substring(0, underscore);
                         }
                     }
                     return name;
