@@ -142,18 +142,18 @@ namespace swf
                         BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
                         for (int i = 0; i < data.Length; i += 4)
                         {
-                            byte a;
-                            byte r;
-                            byte g;
-                            byte b;
-                            a = data[i + 3];
-                            r = data[i + 2];
-                            g = data[i + 1];
-                            b = 0xff;   // the first byte of a PIX24 is reserved: the pixel is opaque
-                            data[i + 0] = a;
-                            data[i + 1] = r;
-                            data[i + 2] = g;
-                            data[i + 3] = b;
+                            byte blue;
+                            byte green;
+                            byte red;
+                            byte alpha;
+                            blue = data[i + 3];
+                            green = data[i + 2];
+                            red = data[i + 1];
+                            alpha = 0xff;   // the first byte of a PIX24 is reserved: the pixel is opaque
+                            data[i + 0] = blue;
+                            data[i + 1] = green;
+                            data[i + 2] = red;
+                            data[i + 3] = alpha;
                         }
                         Marshal.Copy(data, 0, bitmapData.Scan0, data.Length);
                         m_Thumbnail.UnlockBits(bitmapData);
@@ -233,19 +233,18 @@ namespace swf
                         BitmapData bitmapData = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppPArgb);
                         for (int i = 0; i < data.Length; i += 4)
                         {
-                            byte t = data[i + 0];
-                            byte a;
-                            byte r;
-                            byte g;
-                            byte b;
-                            a = data[i + 3];
-                            r = data[i + 2];
-                            g = data[i + 1];
-                            b = t;
-                            data[i + 0] = a;
-                            data[i + 1] = r;
-                            data[i + 2] = g;
-                            data[i + 3] = b;
+                            byte blue;
+                            byte green;
+                            byte red;
+                            byte alpha;
+                            blue = data[i + 3];
+                            green = data[i + 2];
+                            red = data[i + 1];
+                            alpha = data[i + 0];
+                            data[i + 0] = blue;
+                            data[i + 1] = green;
+                            data[i + 2] = red;
+                            data[i + 3] = alpha;
                         }
                         Marshal.Copy(data, 0, bitmapData.Scan0, data.Length);
                         m_Thumbnail.UnlockBits(bitmapData);
