@@ -58,10 +58,10 @@ namespace swf
                     case TagType.DefineBitsJPEG2:
                     case TagType.DefineBitsJPEG3:
                     case TagType.DefineBitsJPEG4:
-                        return "JPEG" + " (" + m_Width + ", " + m_Height + ")";
+                        return "JPEG (" + m_Width + ", " + m_Height + ")";
                     case TagType.DefineBitsLossless:
                     case TagType.DefineBitsLossless2:
-                        return "Lossless" + " (" + m_Width + ", " + m_Height + ")";
+                        return "Lossless (" + m_Width + ", " + m_Height + ")";
                     default:
                         return base.DisplayName;
                 }
@@ -80,15 +80,15 @@ namespace swf
                         m_Height = 10;
                         m_Thumbnail = new Bitmap(m_Width, m_Height, PixelFormat.Format32bppArgb);
                         BitmapData data = m_Thumbnail.LockBits(new Rectangle(0, 0, m_Thumbnail.Width, m_Thumbnail.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
-                        byte[] argb = new byte[m_Thumbnail.Width * m_Thumbnail.Height * 4];
-                        for (int i = 0; i < argb.Length; i += 4)
+                        byte[] bgra = new byte[m_Thumbnail.Width * m_Thumbnail.Height * 4];
+                        for (int i = 0; i < bgra.Length; i += 4)
                         {
-                            argb[i + 0] = 0xff;
-                            argb[i + 1] = 0x00;
-                            argb[i + 2] = 0xff;
-                            argb[i + 3] = 0xff;
+                            bgra[i + 0] = 0xff;
+                            bgra[i + 1] = 0x00;
+                            bgra[i + 2] = 0xff;
+                            bgra[i + 3] = 0xff;
                         }
-                        System.Runtime.InteropServices.Marshal.Copy(argb, 0, data.Scan0, argb.Length);
+                        Marshal.Copy(bgra, 0, data.Scan0, bgra.Length);
                         m_Thumbnail.UnlockBits(data);
                         break;
                     }
@@ -163,20 +163,20 @@ namespace swf
                 case TagType.DefineBitsJPEG3:
                 case TagType.DefineBitsJPEG4:
                     {
-                        uint ALPHADATA = reader.ReadUI32();
+                        uint alphaDataOffset = reader.ReadUI32();
                         if (m_Type == TagType.DefineBitsJPEG4)
                         {
                             reader.ReadUI16();
                         }
 
-                        if (ALPHADATA > header.m_Length || ALPHADATA > reader.BaseStream.Length - reader.BaseStream.Position)
+                        if (alphaDataOffset > header.m_Length || alphaDataOffset > reader.BaseStream.Length - reader.BaseStream.Position)
                         {
                             break;
                         }
 
-                        byte[] rgb = new byte[ALPHADATA];
-                        reader.BaseStream.Read(rgb, 0, rgb.Length);
-                        MemoryStream jpegStream = new MemoryStream(rgb);
+                        byte[] jpegData = new byte[alphaDataOffset];
+                        reader.BaseStream.Read(jpegData, 0, jpegData.Length);
+                        MemoryStream jpegStream = new MemoryStream(jpegData);
                         Image jpeg = Image.FromStream(jpegStream);
                         m_Width = jpeg.Width;
                         m_Height = jpeg.Height;
@@ -263,9 +263,9 @@ namespace swf
 
             if (m_Thumbnail != null)
             {
-                double d = System.Math.Pow(System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height), 0.9) / System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height);
+                double scale = System.Math.Pow(System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height), 0.9) / System.Math.Min(m_Thumbnail.Width, m_Thumbnail.Height);
                 Bitmap original = m_Thumbnail;
-                m_Thumbnail = new Bitmap(m_Thumbnail, new Size((int)System.Math.Round(m_Thumbnail.Width * d), (int)System.Math.Round(m_Thumbnail.Height * d)));
+                m_Thumbnail = new Bitmap(m_Thumbnail, new Size((int)System.Math.Round(m_Thumbnail.Width * scale), (int)System.Math.Round(m_Thumbnail.Height * scale)));
                 original.Dispose();
             }
         }
