@@ -24,9 +24,9 @@ namespace swf
         {
             m_FilePath = filePath;
 
-            Uri u1 = new Uri(rootDir + '\\');
-            Uri u2 = new Uri(filePath);
-            m_FileRelativePath = u1.MakeRelativeUri(u2).ToString();
+            Uri rootUri = new Uri(rootDir + '\\');
+            Uri fileUri = new Uri(filePath);
+            m_FileRelativePath = rootUri.MakeRelativeUri(fileUri).ToString();
         }
 
         public void Read()
@@ -58,8 +58,8 @@ namespace swf
                         }
                         else
                         {
-                            string[] lines = text.Split(' ');
-                            m_Report.Add(lines[0]);
+                            string[] words = text.Split(' ');
+                            m_Report.Add(words[0]);
                         }
                     }
                 }
@@ -78,11 +78,11 @@ namespace swf
             FileStream fs = new FileStream(m_FilePath, FileMode.Open, FileAccess.Read);
             SwfReader reader = new SwfReader(fs);
 
-            byte[] SWF = new byte[3];
-            SWF[0] = reader.ReadUI8();
-            SWF[1] = reader.ReadUI8();
-            SWF[2] = reader.ReadUI8();
-            if ((SWF[0] != 'F' && SWF[0] != 'C') || SWF[1] != 'W' || SWF[2] != 'S')
+            byte[] signature = new byte[3];
+            signature[0] = reader.ReadUI8();
+            signature[1] = reader.ReadUI8();
+            signature[2] = reader.ReadUI8();
+            if ((signature[0] != 'F' && signature[0] != 'C') || signature[1] != 'W' || signature[2] != 'S')
             {
                 fs.Close();
                 return;
@@ -95,7 +95,7 @@ namespace swf
                 return;
             }
 
-            if (SWF[0] == 'C')
+            if (signature[0] == 'C')
             {
                 byte[] fileData = new byte[fs.Length - 8];
                 fs.Read(fileData, 0, fileData.Length);
@@ -107,7 +107,7 @@ namespace swf
 
                 MemoryStream uncompressedMs = new MemoryStream();
                 byte[] buffer = new byte[81920];
-                long remaining = (long)fileLength - 8;
+                long remaining = fileLength - 8;
                 int count;
                 while (remaining > 0 && (count = dfs.Read(buffer, 0, (int)Math.Min(buffer.Length, remaining))) > 0)
                 {
