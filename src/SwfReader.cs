@@ -176,9 +176,9 @@ public class SwfReader
 
         swfCXFORMWITHALPHA c;
 
-        uint bHasAddTerm = ReadUB(2);
+        uint hasTerms = ReadUB(2);
         uint nBits = ReadUB(4);
-        if ((bHasAddTerm & 0x01) != 0)
+        if ((hasTerms & 0x01) != 0)
         {
             c.rm = (short)ReadSB(nBits);
             c.gm = (short)ReadSB(nBits);
@@ -189,7 +189,7 @@ public class SwfReader
         {
             c.am = c.bm = c.gm = c.rm = 0x0100;
         }
-        if ((bHasAddTerm & 0x02) != 0)
+        if ((hasTerms & 0x02) != 0)
         {
             c.ra = (short)ReadSB(nBits);
             c.ga = (short)ReadSB(nBits);

@@ -23,9 +23,9 @@ namespace swf
 
             reader.ReadUI8();
 
-            uint FontNameLen = reader.ReadUI8();
+            uint fontNameLength = reader.ReadUI8();
             m_FontName = "";
-            for (int i = 0; i < FontNameLen; i++)
+            for (int i = 0; i < fontNameLength; i++)
             {
                 m_FontName += (char)reader.ReadUI8();
             }

@@ -38,8 +38,8 @@ namespace swf
             {
                 reader.ReadMATRIX();
 
-                int NumGradients = reader.ReadUI8() & 0x0f;
-                for (int i = 0; i < NumGradients; i++)
+                int gradientCount = reader.ReadUI8() & 0x0f;
+                for (int i = 0; i < gradientCount; i++)
                 {
                     reader.ReadUI8();
                     if (type == Tag.TagType.DefineShape || type == Tag.TagType.DefineShape2)
@@ -92,15 +92,15 @@ namespace swf
 
         private void ReadFillStyleArray(List<FillStyle> fillStyles, SwfReader reader)
         {
-            int FillStyleCount = reader.ReadUI8();
-            if (FillStyleCount == 0xff)
+            int fillStyleCount = reader.ReadUI8();
+            if (fillStyleCount == 0xff)
             {
                 if (m_Type == TagType.DefineShape2 || m_Type == TagType.DefineShape3 || m_Type == TagType.DefineShape4)
                 {
-                    FillStyleCount = reader.ReadUI16();
+                    fillStyleCount = reader.ReadUI16();
                 }
             }
-            for (int i = 0; i < FillStyleCount; i++)
+            for (int i = 0; i < fillStyleCount; i++)
             {
                 FillStyle fillStyle = new FillStyle();
                 fillStyle.Read(m_Type, reader);
